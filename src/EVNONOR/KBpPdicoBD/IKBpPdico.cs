@@ -7,7 +7,7 @@ namespace KBpPdicoBD
     [Guid("0D8791DF-5D6F-40B6-A0AB-F9D06746DA2B")]
     public interface IKBpPdico
     {
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string pStServidor, string pStPuerto);
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
         int Generic(object pDataIN, out Object pDataOUT);
         DateTime BuscarFechaServidor();

@@ -16,8 +16,8 @@ namespace KBpPdicoBD
         private object g_data_in = null;
         private object g_data_out = null;
         private string g_Txterror = "";
-        private string g_valueA = "";
-        private string g_valueB = "";
+        private string g_servidor = "";
+        private string g_puerto = "";
 
         private const string Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
         public KBpPdico()
@@ -27,7 +27,7 @@ namespace KBpPdicoBD
         #region Inicializa Servidor
         private void InicializaServer()
         {
-            this.Set_Appserver(this.g_valueA, this.g_valueB);
+            this.Set_Appserver(this.g_servidor, this.g_puerto);
             if (this.ProgramLogin(this.g_data_in, out this.g_data_out, out this.g_Txterror) == 1)
             {
                 throw new System.Runtime.InteropServices.COMException(this.g_Txterror);
@@ -37,11 +37,11 @@ namespace KBpPdicoBD
         #region Implementacion MIDAS.DLL
 
 
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string pStServidor, string pStPuerto)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
-            com = new ServiceWrapper<IKBpPdicoWCF>(valueA, valueB).Channel;
+            g_servidor = pStServidor;
+            g_puerto = pStPuerto;
+            com = new ServiceWrapper<IKBpPdicoWCF>(pStServidor, pStPuerto).Channel;
         }
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
         {
