@@ -416,8 +416,7 @@ namespace KBpPdicoBD
             try
             {
                 object[] aParams = (object[])pDataIN;
-                int respuesta = com.GenerarRMT(aParams);
-                return respuesta;
+                return com.GenerarRMT(aParams);
             }
             catch (FaultException fault)
             {
